@@ -69,6 +69,8 @@ namespace Project1
 		private zap[] mas2 = new zap[6660];
 		private int page = 1;
 		private int pagecount = 1;
+		private int page2 = 1;
+		private int pagecount2 = 1;
 		private string mainpath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName), "Base");
 
 		private string regime = "F";
@@ -341,7 +343,7 @@ namespace Project1
 			{
 				string name = "";
 				name = files[z];
-				name = this.copy(name, name.LastIndexOf("\\") + 1, name.LastIndexOf(".") - name.LastIndexOf("\\") - 1);
+				name = Path.GetFileNameWithoutExtension(name);
 
 				this.mas[z + 1].name = name;
 				this.mas[z + 1].type = "M";
@@ -832,6 +834,8 @@ namespace Project1
 									{
 										this.mas[j] = this.mas2[j];
 									}
+									this.page = this.page2;
+									this.pagecount = this.pagecount2;
 									this.PaintX(this.page, ref this.SBit);
 								}
 								this.CopyB(ref AnimPage.Next, this.SBit);
@@ -949,6 +953,8 @@ namespace Project1
 						{
 							this.mas2[i] = this.mas[i];
 						}
+						this.page2 = this.page;
+						this.pagecount2 = this.pagecount;
 					}
 
 					this.regime = this.S_Setup;
@@ -973,6 +979,8 @@ namespace Project1
 						{
 							this.mas[i] = this.mas2[i];
 						}
+						this.page = this.page2;
+						this.pagecount = this.pagecount2;
 						this.PaintX(this.page, ref this.SBit);
 					}
 					this.CopyB(ref AnimPage.Next, this.SBit);

@@ -16,7 +16,7 @@ namespace Project1.Tests
 			using (Main form = new Main())
 			{
 				Main.zap[] mas = (Main.zap[]) Field(form, "mas");
-				Assert.EndsWith("Физика", mas[1].name);
+				Assert.Equal("Физика", mas[1].name);
 				Assert.Equal("M", mas[1].type);
 			}
 		}
