@@ -104,6 +104,7 @@ namespace Project1
 		private Graphics gScreen;
 		private Bitmap SBit = new Bitmap(240, 240);
 		private Bitmap PageImg = new Bitmap(240, 240);
+		private Font DataFont = new Font("Times New Roman", (float) 12, FontStyle.Regular);
 		public string text = "";
 		private int TouthY = 0;
 		private int TouthPageY = 0;
@@ -277,7 +278,7 @@ namespace Project1
 		private void MasClear()
 		{
 			int z = 0;
-			while (z < 11)
+			while (z < this.mas.Length - 1)
 			{
 				z++;
 				this.mas[z].name = "";
@@ -328,7 +329,7 @@ namespace Project1
 			this.pagecount = 0;
 			int z = 0;
 			int i = 0;
-			while (z < 11)
+			while (z < this.mas.Length - 1)
 			{
 				z++;
 				this.mas[z].name = "";
@@ -372,17 +373,23 @@ namespace Project1
 
 			// Create the drawing layer
 			Graphics graph = Graphics.FromImage(this.Board.Image);
+			Brush fill = new SolidBrush(Color.FromArgb(231, 231, 231));
+			Font f = new Font("Tahoma", 8, FontStyle.Regular);
+			Brush b = new SolidBrush(Color.DarkBlue);
 
-			graph.FillRectangle(new SolidBrush(Color.FromArgb(231, 231, 231)),X ,Y ,width ,height );
+			graph.FillRectangle(fill,X ,Y ,width ,height );
 			graph.DrawString(text,
-				new Font("Tahoma", 8, FontStyle.Regular),
-				new SolidBrush(Color.DarkBlue),
+				f,
+				b,
 				X, Y - 2);
 
 			this.Board.Invalidate();
-			// Release the graphics object
+			// Release the graphics object and its tools
 
 			graph.Dispose();
+			fill.Dispose();
+			f.Dispose();
+			b.Dispose();
 		}
 
 		private void PaintX(int ind, ref Bitmap Screen)
@@ -415,14 +422,16 @@ namespace Project1
 					if (this.mas[z2].type == "F")
 					{
 						this.gScreen.DrawString(this.mas[z2].name, f, b, (float) 42, (float) ((z - 1) * 48 + 10));
-						this.gScreen.DrawImage(this.Res("ico", "Fl.png"), 8, (z - 1) * 48 + 8);
+						using (Bitmap ico = this.Res("ico", "Fl.png"))
+							this.gScreen.DrawImage(ico, 8, (z - 1) * 48 + 8);
 
 					}
 
 					if (this.mas[z2].type == "M")
 					{
 						this.gScreen.DrawString(this.mas[z2].name, f, b, (float) 42, (float) ((z - 1) * 48 + 10));
-						this.gScreen.DrawImage(this.Res("ico", "Mod.png"), 8, (z - 1) * 48 + 8);
+						using (Bitmap ico = this.Res("ico", "Mod.png"))
+							this.gScreen.DrawImage(ico, 8, (z - 1) * 48 + 8);
 
 					}
 
@@ -461,7 +470,8 @@ namespace Project1
 
 						if (s != "")
 						{
-							this.gScreen.DrawImage(this.Res("ico", s), 8, (z - 1) * 48 + 8);
+							using (Bitmap ico = this.Res("ico", s))
+								this.gScreen.DrawImage(ico, 8, (z - 1) * 48 + 8);
 							this.gScreen.DrawString(this.mas[z2].name, f, b, (float) 42, (float) ((z - 1) * 48 + 10));
 						}
 						else
@@ -480,6 +490,9 @@ namespace Project1
 				this.gScreen.DrawLine(p, 0, 0, 240, 0);
 				this.gScreen.DrawLine(p, 0, 0, 0, 240);
 				this.gScreen.DrawLine(p, 240 - 0, 0, 240 - 0, 240);
+				f.Dispose();
+				b.Dispose();
+				p.Dispose();
 			}
 
 			if (this.mas[2].ind != X_SetupList_Find_Text)
@@ -487,6 +500,7 @@ namespace Project1
 				this.FindText.Visible = false;
 				this.inputPanel1.Enabled = false;
 			}
+			this.gScreen.Dispose();
 		}
 
 		private Bitmap DrawLoad(int Value)
@@ -549,6 +563,8 @@ namespace Project1
 						if (this.PageY < this.PageYMax)
 						{
 							this.PageY += X_Speed;
+							if (this.PageY > this.PageYMax)
+								this.PageY = this.PageYMax;
 						}
 					}
 				}
@@ -897,12 +913,14 @@ namespace Project1
 				this.NextDown = true;
 			}
 		
+			Next.Image.Dispose();
 			Next.Image = Res("menu", "B4D.PNG");
 		}
 
 		private void Next_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			this.NextDown = false;
+			Next.Image.Dispose();
 			Next.Image = Res("menu", "B4U.PNG");
 		}
 
@@ -918,12 +936,14 @@ namespace Project1
 				this.BackDown = true;
 			}
 
+			Back.Image.Dispose();
 			Back.Image = Res("menu", "B1D.PNG");
 		}
 
 		private void Back_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			this.BackDown = false;
+			Back.Image.Dispose();
 			Back.Image = Res("menu", "B1U.PNG");
 		}
 
@@ -993,11 +1013,13 @@ namespace Project1
 
 		private void Up_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
+			Up.Image.Dispose();
 			Up.Image = Res("menu", "B2D.PNG");
 		}
 
 		private void Up_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
+			Up.Image.Dispose();
 			Up.Image = Res("menu", "B2U.PNG");
 			this.Button('U');
 		}
@@ -1086,7 +1108,7 @@ namespace Project1
 			result.n = 0;
 			result.active = false;
 			result.typ = "";
-			result.f = new Font("Times New Roman", (float) 12, FontStyle.Regular);
+			result.f = this.DataFont;
 			string S = str;
 			while (S != "")
 			{
@@ -1123,7 +1145,7 @@ namespace Project1
 
 				if (t == this.S_mLink)
 				{
-					result.l = System.Convert.ToInt16(this.copy(S, 0, this.pos(this.S_Cl, S) - 1));
+					result.l = System.Convert.ToInt32(this.copy(S, 0, this.pos(this.S_Cl, S) - 1));
 				}
 				if (t == this.S_Number)
 				{
@@ -1453,6 +1475,7 @@ namespace Project1
 										else
 										{
 											y += (int) GraphicsObj.MeasureString(S, Fsym).Height;
+											x = 0;
 											GraphicsObj.DrawString(S, Fsym, BBrush, x, y - 2);
 											x += (int) GraphicsObj.MeasureString(S, Fsym).Width;
 										}
@@ -1490,6 +1513,11 @@ namespace Project1
 
 
 				g2.DrawImage(RES, R.Left, R.Top);
+				g2.Dispose();
+				GraphicsObj.Dispose();
+				RES.Dispose();
+				Fsym.Dispose();
+				BBrush.Dispose();
 				return res;
 			}
 		}
@@ -1506,6 +1534,7 @@ namespace Project1
 
 			this.PageY = 0;
 			this.PageYMax = DataLoad(this.Element.Text[0]).n;
+			this.PageImg.Dispose();
 			this.PageImg = new Bitmap(240, 240 + this.PageYMax);
 
 			Graphics g = Graphics.FromImage(this.PageImg);
@@ -1529,10 +1558,13 @@ namespace Project1
 				if (t == this.S_Image)
 				{
 
+					B.Dispose();
 					B = ResurseLoad(D.l);
 					g.DrawImage(B, D.p.x, D.p.y);
 				} // if t = S_Image
 			} // for
+			B.Dispose();
+			g.Dispose();
 		}
 
 

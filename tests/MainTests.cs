@@ -64,6 +64,14 @@ namespace Project1.Tests
 				AssertScreen(form, 2, 2);
 				Drive.Hold(form, "Back", 15);
 				AssertScreen(form, 1, 2);
+
+				// Thirteen entries, then twelve: the last screen holds no row of the longer list.
+				Drive.Hold(form, "Next", 15);
+				Drive.Tap(form, 106);
+				Drive.Tap(form, 10);
+				Assert.Equal("Линза", Drive.Row(form, 12));
+				Assert.Equal("", Drive.Row(form, 13));
+				AssertScreen(form, 1, 3);
 			}
 		}
 
