@@ -104,7 +104,7 @@ namespace Project1
 		private Graphics gScreen;
 		private Bitmap SBit = new Bitmap(240, 240);
 		private Bitmap PageImg = new Bitmap(240, 240);
-		private Font DataFont = new Font("Times New Roman", (float) 12, FontStyle.Regular);
+		private Font DataFont = new Font("Times New Roman", 12, FontStyle.Regular);
 		public string text = "";
 		private int TouthY = 0;
 		private int TouthPageY = 0;
@@ -198,12 +198,12 @@ namespace Project1
 			string t = "Идёт загрузка раздела...\nПожалуйста подождите...";
 
 			g.Clear(Color.White);
-			Font f = new Font("Times New Roman", (float) 13, FontStyle.Bold);
+			Font f = new Font("Times New Roman", 13, FontStyle.Bold);
 			int y = (int) g.MeasureString(t, f).Height;
-			StringFormat s = new	StringFormat();
+			StringFormat s = new StringFormat();
 			s.Alignment = StringAlignment.Center;
 
-			g.DrawRectangle(new Pen(System.Drawing.Color.Red, (float) 2.0), new Rectangle(1, 1, 237, 237));
+			g.DrawRectangle(new Pen(System.Drawing.Color.Red, 2), new Rectangle(1, 1, 237, 237));
 			g.DrawString(t, f, new SolidBrush(System.Drawing.Color.Red), new Rectangle(0, (240-y)/2, 240, 240), s);
 			g.FillRectangle(new SolidBrush(System.Drawing.Color.Black), new Rectangle(X_Otst, 149, 210, 7));
 			g.Dispose();
@@ -283,7 +283,7 @@ namespace Project1
 				z++;
 				this.mas[z].name = "";
 				this.mas[z].type = "";
-				this.mas[z].ind = (int) 0;
+				this.mas[z].ind = 0;
 			}
 		}
 
@@ -318,8 +318,8 @@ namespace Project1
 				i++;
 				z++;
 			}
-			this.pagecount = (int) Convert.ToInt32((i / 5));
-			if (System.Convert.ToInt32((i % 5)) != 0)
+			this.pagecount = i / 5;
+			if (i % 5 != 0)
 				this.pagecount++;
 
 		}
@@ -353,8 +353,8 @@ namespace Project1
 			}
 
 			i = z;
-			this.pagecount = (int) Convert.ToInt32((i / 5));
-			if (System.Convert.ToInt32((i % 5)) != 0)
+			this.pagecount = i / 5;
+			if (i % 5 != 0)
 				this.pagecount++;
 		}
 
@@ -410,10 +410,10 @@ namespace Project1
 				this.DrawLabel(text);
 
 				int z = 0;
-				Font f = new Font("Arial", (float) 13, FontStyle.Bold);
+				Font f = new Font("Arial", 13, FontStyle.Bold);
 				Brush b = new SolidBrush(System.Drawing.Color.Black);
 				Pen p = new Pen(System.Drawing.Color.Black);
-				p.Width = (float) 2;
+				p.Width = 2;
 				do
 				{
 					z++;
@@ -421,7 +421,7 @@ namespace Project1
 
 					if (this.mas[z2].type == "F")
 					{
-						this.gScreen.DrawString(this.mas[z2].name, f, b, (float) 42, (float) ((z - 1) * 48 + 10));
+						this.gScreen.DrawString(this.mas[z2].name, f, b, 42, (z - 1) * 48 + 10);
 						using (Bitmap ico = this.Res("ico", "Fl.png"))
 							this.gScreen.DrawImage(ico, 8, (z - 1) * 48 + 8);
 
@@ -429,7 +429,7 @@ namespace Project1
 
 					if (this.mas[z2].type == "M")
 					{
-						this.gScreen.DrawString(this.mas[z2].name, f, b, (float) 42, (float) ((z - 1) * 48 + 10));
+						this.gScreen.DrawString(this.mas[z2].name, f, b, 42, (z - 1) * 48 + 10);
 						using (Bitmap ico = this.Res("ico", "Mod.png"))
 							this.gScreen.DrawImage(ico, 8, (z - 1) * 48 + 8);
 
@@ -472,18 +472,18 @@ namespace Project1
 						{
 							using (Bitmap ico = this.Res("ico", s))
 								this.gScreen.DrawImage(ico, 8, (z - 1) * 48 + 8);
-							this.gScreen.DrawString(this.mas[z2].name, f, b, (float) 42, (float) ((z - 1) * 48 + 10));
+							this.gScreen.DrawString(this.mas[z2].name, f, b, 42, (z - 1) * 48 + 10);
 						}
 						else
 						{
-							this.gScreen.DrawString(this.mas[z2].name, f, b, (float) 10, (float) ((z - 1) * 48 + 10));
+							this.gScreen.DrawString(this.mas[z2].name, f, b, 10, (z - 1) * 48 + 10);
 						}
 
 					}
 
 					if (this.mas[z2].type == this.S_Page)
 					{
-						this.gScreen.DrawString(this.mas[z2].name, f, b, (float) 10, (float) ((z - 1) * 48 + 10));
+						this.gScreen.DrawString(this.mas[z2].name, f, b, 10, (z - 1) * 48 + 10);
 					}
 					this.gScreen.DrawLine(p, 0, z * 48, 240, z * 48);
 				} while (!(z == 5));
@@ -507,13 +507,13 @@ namespace Project1
 		{
 			Bitmap LoadPath = new Bitmap(210, 7);
 			Graphics g = Graphics.FromImage(LoadPath);
-			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 55, 0), (float) 1.0), 0, 0, Value, 0);
-			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 155, 0), (float) 1.0), 0, 1, Value, 1);
-			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 205, 0), (float) 1.0), 0, 2, Value, 2);
-			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 235, 0), (float) 1.0), 0, 3, Value, 3);
-			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 205, 0), (float) 1.0), 0, 4, Value, 4);
-			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 155, 0), (float) 1.0), 0, 5, Value, 5);
-			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 55, 0), (float) 1.0), 0, 6, Value, 6);
+			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 55, 0), 1), 0, 0, Value, 0);
+			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 155, 0), 1), 0, 1, Value, 1);
+			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 205, 0), 1), 0, 2, Value, 2);
+			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 235, 0), 1), 0, 3, Value, 3);
+			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 205, 0), 1), 0, 4, Value, 4);
+			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 155, 0), 1), 0, 5, Value, 5);
+			g.DrawLine(new Pen(System.Drawing.Color.FromArgb(0, 55, 0), 1), 0, 6, Value, 6);
 			return LoadPath;
 		}
 
@@ -655,7 +655,7 @@ namespace Project1
 				z++;
 				this.mas[z].name = "";
 				this.mas[z].type = this.S_Setup;
-				this.mas[z].ind = (int) 0;
+				this.mas[z].ind = 0;
 			}
 
 			z = 0;
@@ -681,8 +681,8 @@ namespace Project1
 						this.mas[5].ind = X_SetupList_Back;
 						i = 5;
 
-						this.pagecount = (int) Convert.ToInt32((i / 5));
-						if (System.Convert.ToInt32((i % 5)) != 0)
+						this.pagecount = i / 5;
+						if (i % 5 != 0)
 							this.pagecount++;
 					}
 					break;
@@ -699,8 +699,8 @@ namespace Project1
 						this.mas[5].ind = X_SetupList_Find_Start;
 						i = 5;
 
-						this.pagecount = (int) Convert.ToInt32((i / 5));
-						if (System.Convert.ToInt32((i % 5)) != 0)
+						this.pagecount = i / 5;
+						if (i % 5 != 0)
 							this.pagecount++;
 					}
 					break;
@@ -714,8 +714,8 @@ namespace Project1
 						this.mas[2].name = "Автор: Sample Author";
 						this.mas[3].name = "Сайт: site.example";
 						i = 5;
-						this.pagecount = (int) Convert.ToInt32((i / 5));
-						if (System.Convert.ToInt32((i % 5)) != 0)
+						this.pagecount = i / 5;
+						if (i % 5 != 0)
 							this.pagecount++;
 					}
 					break;
@@ -768,8 +768,8 @@ namespace Project1
 					}
 				}
 			}
-			this.pagecount = (int) Convert.ToInt32((j / 5));
-			if (System.Convert.ToInt32((j % 5)) != 0)
+			this.pagecount = j / 5;
+			if (j % 5 != 0)
 				this.pagecount++;
 		}
 
@@ -779,7 +779,7 @@ namespace Project1
 			if (this.AnimPage.Speed.Y == 0 && this.AnimPage.Speed.X == 0 && this.regime != this.S_Page && this.regime != this.S_Loading)
 			{
 
-				int z = System.Convert.ToInt32(((e.Y + 48) / 48));
+				int z = (e.Y + 48) / 48;
 				int i = z + ((this.page - 1) * 5);
 
 
@@ -1226,7 +1226,7 @@ namespace Project1
 						znak = 33;
 					}
 
-					j = Convert.ToInt32(s[i]) + (((c * c + 1) % 47 * (znak + c) * znak + c) * x);
+					j = s[i] + (((c * c + 1) % 47 * (znak + c) * znak + c) * x);
 					j = j % 256;
 					while (j < 0)
 					{
