@@ -247,7 +247,7 @@ namespace Project1
 			LoadElement.Name = Res.t;
 			LoadElement.T = Res.u;
 
-			if (copy(Res.u[0].ToString(), 0, 1) == this.S_Resurse)
+			if (Res.u[0] == this.S_Resurse[0])
 			{
 				LoadElement.Resurs.Write(this.b, start - 1, Res.n);
 				LoadElement.Resurs.Position = 0;
@@ -342,11 +342,7 @@ namespace Project1
 			string[] files = System.IO.Directory.GetFiles(mainpath, "*." + X_FileType);
 			for (z = 0; z <= files.Length - 1; z++)
 			{
-				string name = "";
-				name = files[z];
-				name = Path.GetFileNameWithoutExtension(name);
-
-				this.mas[z + 1].name = name;
+				this.mas[z + 1].name = Path.GetFileNameWithoutExtension(files[z]);
 				this.mas[z + 1].type = "M";
 				this.mas[z + 1].ind = z;
 
@@ -405,9 +401,7 @@ namespace Project1
 			}
 			else if (ind > 0)
 			{
-				string text = "Страница " + ind + "/" + this.pagecount;
-
-				this.DrawLabel(text);
+				this.DrawLabel("Страница " + ind + "/" + this.pagecount);
 
 				int z = 0;
 				Font f = new Font("Arial", 13, FontStyle.Bold);
@@ -1086,9 +1080,7 @@ namespace Project1
 
 		public int pos(string substr, string s)
 		{
-			int result;
-			result = (s.IndexOf(substr) + 1);
-			return result;
+			return s.IndexOf(substr) + 1;
 		}
 
 
@@ -1120,8 +1112,7 @@ namespace Project1
 				{
 					if (S[1] == this.S_Rzd[0])
 					{
-						result.typ = "";
-						result.typ += S[0];
+						result.typ = S[0].ToString();
 						S = copy(S, 2, S.Length);
 					}
 				}
@@ -1171,9 +1162,9 @@ namespace Project1
 					string pnt = this.copy(S, 0, this.pos(this.S_Cl, S) - 1);
 
 					result.r.Left = System.Convert.ToInt16(this.copy(pnt, 0, this.pos(this.S_Dot, pnt) - 1));
-					pnt = this.copy(pnt, this.pos(this.S_Dot, pnt) + 1 - 1, pnt.Length);
+					pnt = this.copy(pnt, this.pos(this.S_Dot, pnt), pnt.Length);
 					result.r.Top = System.Convert.ToInt16(this.copy(pnt, 0, this.pos(this.S_Dot, pnt) - 1));
-					pnt = this.copy(pnt, this.pos(this.S_Dot, pnt) + 1 - 1, pnt.Length);
+					pnt = this.copy(pnt, this.pos(this.S_Dot, pnt), pnt.Length);
 					result.r.Right = System.Convert.ToInt16(this.copy(pnt, 0, this.pos(this.S_Dot, pnt) - 1));
 					result.r.Bottom = System.Convert.ToInt16(this.copy(pnt, this.pos(this.S_Dot, pnt), pnt.Length));
 				}
@@ -1185,8 +1176,7 @@ namespace Project1
 					pnt = this.copy(pnt, this.pos(this.S_Dot, pnt), pnt.Length);
 					ts = System.Convert.ToSingle(this.copy(pnt, 0, this.pos(this.S_Dot, pnt) - 1));
 					fs = System.Convert.ToInt16(this.copy(pnt, this.pos(this.S_Dot, pnt), pnt.Length));
-					FontStyle fstyle;
-					fstyle = FontStyle.Regular;
+					FontStyle fstyle = FontStyle.Regular;
 
 					if (fs == 1)
 					{
@@ -1204,39 +1194,35 @@ namespace Project1
 
 		private byte[] Zach(byte[] s, int x)
 		{
-			byte[] result;
 			int c;
 			int znak;
 			int j;
 			for (int i = 0; i <= s.Length - 1; i++)
 			{
+				c = i + 1;
+				if (c % 3 == 0)
 				{
-					c = i + 1;
-					if (c % 3 == 0)
-					{
-						znak = 2;
-					}
-					else
-					{
-						znak = -1;
-					}
-
-					if (c % 666 == 0)
-					{
-						znak = 33;
-					}
-
-					j = s[i] + (((c * c + 1) % 47 * (znak + c) * znak + c) * x);
-					j = j % 256;
-					while (j < 0)
-					{
-						j += 256;
-					}
-					s[i] = Convert.ToByte(j);
+					znak = 2;
 				}
+				else
+				{
+					znak = -1;
+				}
+
+				if (c % 666 == 0)
+				{
+					znak = 33;
+				}
+
+				j = s[i] + (((c * c + 1) % 47 * (znak + c) * znak + c) * x);
+				j = j % 256;
+				while (j < 0)
+				{
+					j += 256;
+				}
+				s[i] = Convert.ToByte(j);
 			}
-			result = s;
-			return result;
+			return s;
 		}
 
 		private byte[] GetFile(string FileName)
@@ -1251,11 +1237,8 @@ namespace Project1
 
 		private byte[] DeCompile(string path)
 		{
-			byte[] result;
 			byte[] B = GetFile(path);
-			B = Zach(B, -B.Length);
-			result = B;
-			return result;
+			return Zach(B, -B.Length);
 		}
 
 
@@ -1277,8 +1260,6 @@ namespace Project1
 
 
 			string s;
-			int pos;
-			DateTime starttime = DateTime.Now;
 			this.b = this.DeCompile(mrb_file_path);
 
 			this.text = System.Text.Encoding.GetEncoding(1251).GetString(b, 0, b.Length);
@@ -1339,8 +1320,6 @@ namespace Project1
 				}
 			}
 
-			long time = DateTime.Now.Ticks - starttime.Ticks;
-
 			this.AnimPage.Loading = false;
 			this.regime = this.S_Floder;
 			this.OpenFloder(this.Head.start, false);
@@ -1358,8 +1337,7 @@ namespace Project1
 			}
 			else
 			{
-				TStruct T;
-				T = this.LoadElement(ind);
+				TStruct T = this.LoadElement(ind);
 
 				if (ind == 0 || T.T[0] != this.S_Resurse[0])
 				{
@@ -1393,8 +1371,7 @@ namespace Project1
 				GraphicsObj.Clear(Color.White);
 
 
-				Font Fsym = null;
-				Fsym = new Font("Symbol", F.Size, F.Style);
+				Font Fsym = new Font("Symbol", F.Size, F.Style);
 				Brush BBrush = new SolidBrush(Color.Black);
 
 				x = 0; y = 0;
@@ -1464,12 +1441,9 @@ namespace Project1
 									break;
 								case "S":
 									{
-										string t1;
-										t1 = S;
-
 										if (x + (int) GraphicsObj.MeasureString(S, Fsym).Width <= width || Probel == false)
 										{
-											GraphicsObj.DrawString(t1, Fsym, BBrush, x, y - 2);
+											GraphicsObj.DrawString(S, Fsym, BBrush, x, y - 2);
 											x += (int) GraphicsObj.MeasureString(S, Fsym).Width;
 										}
 										else
