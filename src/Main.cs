@@ -108,7 +108,7 @@ namespace Project1
 		public string text = "";
 		private int TouthY = 0;
 		private int TouthPageY = 0;
-		private bool Scroll = false;
+		private bool Scrolling = false;
 		public byte[] b;
 		public struct TStruct
 		{
@@ -232,41 +232,41 @@ namespace Project1
 
 		private TStruct LoadElement(int ind)
 		{
-			TStruct LoadElement = new TStruct();
-			LoadElement.Text = new System.Collections.Generic.List<string>();
-			LoadElement.Resurs = new MemoryStream();
+			TStruct result = new TStruct();
+			result.Text = new System.Collections.Generic.List<string>();
+			result.Resurs = new MemoryStream();
 
-			LoadElement.active = true;
+			result.active = true;
 			int start = Struct[ind].Start;
 			int pos = this.text.IndexOf(this.S_I, start);
 			string s = copy(this.text, start, pos - start);
 
 			start = pos + 1;
 
-			TData Res = DataLoad(s);
-			LoadElement.Name = Res.t;
-			LoadElement.T = Res.u;
+			TData D = DataLoad(s);
+			result.Name = D.t;
+			result.T = D.u;
 
-			if (Res.u[0] == this.S_Resurse[0])
+			if (D.u[0] == this.S_Resurse[0])
 			{
-				LoadElement.Resurs.Write(this.b, start - 1, Res.n);
-				LoadElement.Resurs.Position = 0;
+				result.Resurs.Write(this.b, start - 1, D.n);
+				result.Resurs.Position = 0;
 
 			}
 			else
 			{
-				LoadElement.Text.Clear();
-				LoadElement.Text.Add(s);
+				result.Text.Clear();
+				result.Text.Add(s);
 				while (start < Struct[ind].End)
 				{
 					pos = this.text.IndexOf(this.S_I, start);
 					s = copy(this.text, start, pos - start);
-					LoadElement.Text.Add(s);
+					result.Text.Add(s);
 					start = pos + 1;
 				}
 			}
 
-			return LoadElement;
+			return result;
 		}
 
 
@@ -680,7 +680,7 @@ namespace Project1
 							this.pagecount++;
 					}
 					break;
-				case X_SetupList_Find: // 4
+				case X_SetupList_Find:
 					{
 						this.mas[1].name = "Введите строку поиска:";
 						this.mas[2].ind = X_SetupList_Find_Text;
@@ -698,11 +698,11 @@ namespace Project1
 							this.pagecount++;
 					}
 					break;
-				case X_SetupList_Find_Start: // 5
+				case X_SetupList_Find_Start:
 					Find(FindText.Text);
 					break;
 
-				case X_SetupList_About: // 9
+				case X_SetupList_About:
 					{
 						this.mas[1].name = "Версия: 2.0";
 						this.mas[2].name = "Автор: Sample Author";
@@ -769,7 +769,7 @@ namespace Project1
 
 		private void Main_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			this.Scroll = false;
+			this.Scrolling = false;
 			if (this.AnimPage.Speed.Y == 0 && this.AnimPage.Speed.X == 0 && this.regime != this.S_Page && this.regime != this.S_Loading)
 			{
 
@@ -1330,10 +1330,10 @@ namespace Project1
 
 		private Bitmap ResurseLoad(int ind)
 		{
-			Bitmap ResurseLoad = new Bitmap(1,1);
+			Bitmap result = new Bitmap(1,1);
 			if (ind == 0)
 			{
-				return ResurseLoad;
+				return result;
 			}
 			else
 			{
@@ -1341,13 +1341,13 @@ namespace Project1
 
 				if (ind == 0 || T.T[0] != this.S_Resurse[0])
 				{
-					return ResurseLoad;
+					return result;
 				}
 				else
 				{
-					ResurseLoad = new Bitmap(T.Resurs);
+					result = new Bitmap(T.Resurs);
 
-					return ResurseLoad;
+					return result;
 				}
 			}
 		}
@@ -1547,14 +1547,14 @@ namespace Project1
 			if (this.regime == this.S_Page)
 			{
 				this.TouthY = e.Y;
-				this.Scroll = true;
+				this.Scrolling = true;
 				this.TouthPageY = this.PageY;
 			}
 		}
 
 		private void Main_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			if (this.regime == this.S_Page && this.Scroll == true)
+			if (this.regime == this.S_Page && this.Scrolling == true)
 			{
 				int a = this.TouthPageY + (this.TouthY - e.Y);
 				if (a >= 0 && a <= this.PageYMax)
