@@ -205,13 +205,13 @@ namespace Project1
 
 			g.DrawRectangle(new Pen(System.Drawing.Color.Red, 2), new Rectangle(1, 1, 237, 237));
 			g.DrawString(t, f, new SolidBrush(System.Drawing.Color.Red), new Rectangle(0, (240-y)/2, 240, 240), s);
-			g.FillRectangle(new SolidBrush(System.Drawing.Color.Black), new Rectangle(X_Otst, 149, 210, 7));
+			g.FillRectangle(new SolidBrush(System.Drawing.Color.Black), new Rectangle(X_Otst, X_YPos - 1, 210, 7));
 			g.Dispose();
 
 			Graphics g2 = Graphics.FromImage(this.LoadingPageFull);
 
 			g2.DrawImage(this.LoadingPage, 0, 0);
-			g2.DrawImage(DrawLoad(210), X_Otst, 149);
+			g2.DrawImage(DrawLoad(210), X_Otst, X_YPos - 1);
 			g2.Dispose();
 			this.Dir[0] = 0;
 			this.SetupDir[0] = 1;
@@ -483,7 +483,7 @@ namespace Project1
 				} while (!(z == 5));
 				this.gScreen.DrawLine(p, 0, 0, 240, 0);
 				this.gScreen.DrawLine(p, 0, 0, 0, 240);
-				this.gScreen.DrawLine(p, 240 - 0, 0, 240 - 0, 240);
+				this.gScreen.DrawLine(p, 240, 0, 240, 240);
 				f.Dispose();
 				b.Dispose();
 				p.Dispose();
